@@ -310,6 +310,13 @@ namespace Autodesk.AutoCAD.Customization
         }
     }
 
+    public class RibbonSeparator : RibbonItem
+    {
+        public RibbonSeparator(RibbonItem parent)
+        {
+        }
+    }
+
     public class RibbonCommandButton : RibbonItem
     {
         public string MacroID;

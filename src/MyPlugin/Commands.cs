@@ -265,6 +265,8 @@ namespace MSCUI_13
                     }
                 }
             }
+            if (pm != null)
+                new PopMenuRef(pm, pmArmCAD, curCuiSection.MenuGroup.PopMenus.IndexOf(pmArmCAD));
             // Treba dodati i Row panel i Source panel na odg. liste
             if (ribRowPanel != null)
                 ribRow.Items.Add(ribRowPanel);
@@ -351,7 +353,8 @@ namespace MSCUI_13
 
         static void AddRibbonSeparator(RibbonRow ribRow, RibbonPanelSource ribPanelSource)
         {
-           
+            RibbonSeparator ribSeparator = new RibbonSeparator(ribRow);
+            ribRow.Items.Add(ribSeparator);
         }
 
         static void ReloadPartialCUIFile()

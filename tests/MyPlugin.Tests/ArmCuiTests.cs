@@ -101,5 +101,65 @@ namespace MyPlugin.Tests
             Assert.Equal((string)drawPanel.Attribute("ElementID"), (string)Find(cui, "RibbonTabSource", "ArmCAD").Elements()
                 .Single(r => (string)r.Attribute("ElementID") == "ID_Panel_Draw - ArmCAD").Attribute("PanelId"));
         }
+
+        [Fact]
+        public void ASubMenuLastInTheScriptHangsOnArmCad()
+        {
+            RunArmCui("menu||Line|L|LINE|ID_Line|", "menu|Modify|Move|M|MOVE|ID_Move|", "tool|Draw - ArmCAD|ID_Line|Line|Draws a line|Line");
+
+            XElement cui = XElement.Load(cuiFile);
+            Assert.Equal(new[] { "PopMenuItem Line\t\t(L)", "PopMenuRef Modify" }, Items(Find(cui, "PopMenu", "ArmCAD")));
+            Assert.Equal(new[] { "PopMenuItem Move\t\t(M)" }, Items(Find(cui, "PopMenu", "Modify")));
+        }
+
+        [Fact]
+        public void ToolbarButtonsGoThreeToARowPanelWithTheToolbarsSeparators()
+        {
+            RunArmCui(
+                "menu||Line|L|LINE|ID_Line|",
+                "tool|Draw - ArmCAD|ID_Line|Line|a|Line",
+                "tool|Draw - ArmCAD|ID_Line|Arc|b|Arc",
+                "tool|Draw - ArmCAD|ID_Line|Circle|c|Circle",
+                "tool|Draw - ArmCAD|ID_Line|-||",
+                "tool|Draw - ArmCAD|ID_Line|Move|d|Move",
+                "tool|Draw - ArmCAD|ID_Line|-||",
+                "tool|Edit - ArmCAD|ID_Line|Copy|e|Copy");
+
+            XElement cui = XElement.Load(cuiFile);
+            Assert.Equal(new[] { "ToolbarButton Line", "ToolbarButton Arc", "ToolbarButton Circle", "Separator", "ToolbarButton Move", "Separator" },
+                Items(Find(cui, "Toolbar", "Draw - ArmCAD")));
+            Assert.Equal("[Line Arc Circle] | [Move] |", Ribbon(Find(cui, "RibbonPanelSource", "Draw")));
+            Assert.Equal("[Copy]", Ribbon(Find(cui, "RibbonPanelSource", "Edit")));
+            Assert.Equal(cui.Elements("RibbonPanelSource").Select(p => (string)p.Attribute("ElementID")),
+                Find(cui, "RibbonTabSource", "ArmCAD").Elements().Select(r => (string)r.Attribute("PanelId")));
+        }
+
+        [Fact]
+        public void LinesWithAnotherNumberOfFieldsAreSkipped()
+        {
+            RunArmCui(
+                "menu||Line|L|LINE|ID_Line|",
+                "menu||Arc|A|ARC|ID_Arc",
+                "menu||Arc|A|ARC|ID_Arc||",
+                "tool|Draw - ArmCAD|ID_Line|Line|Draws a line|Line",
+                "tool|Draw - ArmCAD|ID_Line|Line|Draws a line",
+                "tool|Draw - ArmCAD|ID_Line|Line|Draws a line|Line|");
+
+            XElement cui = XElement.Load(cuiFile);
+            Assert.Equal(new[] { "ID_Line" }, cui.Elements("MenuMacro").Select(m => (string)m.Attribute("ElementID")));
+            Assert.Equal(new[] { "PopMenuItem Line\t\t(L)" }, Items(Find(cui, "PopMenu", "ArmCAD")));
+            Assert.Equal(new[] { "ToolbarButton Line" }, Items(Find(cui, "Toolbar", "Draw - ArmCAD")));
+        }
+
+        [Fact]
+        public void WithoutAScriptTheErrorShowsAndNothingIsSavedOrLoaded()
+        {
+            string[] commandLine = RunArmCui(null);
+
+            Assert.Equal("Building ArmCAD7 menu", commandLine[0]);
+            Assert.StartsWith("System.IO.FileNotFoundException", commandLine[1]);
+            Assert.DoesNotContain(commandLine, l => l.StartsWith("Command:"));
+            Assert.False(File.Exists(cuiFile));
+        }
     }
 }
