@@ -250,10 +250,12 @@ namespace Autodesk.AutoCAD.Customization
         public string Text;
         public List<RibbonItem> Items = new List<RibbonItem>();
 
-        internal virtual XElement ToXml()
+        // Each field that is set, as an attribute.
+        internal XElement ToXml()
         {
-            return new XElement(GetType().Name, new XAttribute("ElementID", ElementID),
-                Text == null ? null : new XAttribute("Text", Text), Items.Select(item => item.ToXml()));
+            return new XElement(GetType().Name,
+                GetType().GetFields().Where(f => f.Name != "Items" && f.GetValue(this) != null).Select(f => new XAttribute(f.Name, f.GetValue(this))),
+                Items.Select(item => item.ToXml()));
         }
     }
 
@@ -271,13 +273,6 @@ namespace Autodesk.AutoCAD.Customization
         public RibbonTabSource(RibbonRoot owner)
         {
         }
-
-        internal override XElement ToXml()
-        {
-            XElement xml = base.ToXml();
-            xml.Add(new XAttribute("Name", Name));
-            return xml;
-        }
     }
 
     public class RibbonPanelSourceReference : RibbonItem
@@ -286,13 +281,6 @@ namespace Autodesk.AutoCAD.Customization
 
         public RibbonPanelSourceReference(RibbonTabSource owner)
         {
-        }
-
-        internal override XElement ToXml()
-        {
-            XElement xml = base.ToXml();
-            xml.Add(new XAttribute("PanelId", PanelId));
-            return xml;
         }
     }
 
@@ -324,13 +312,6 @@ namespace Autodesk.AutoCAD.Customization
 
         public RibbonCommandButton(RibbonItem parent)
         {
-        }
-
-        internal override XElement ToXml()
-        {
-            XElement xml = base.ToXml();
-            xml.Add(new XAttribute("MacroID", MacroID), new XAttribute("ButtonStyle", ButtonStyle));
-            return xml;
         }
     }
 }
