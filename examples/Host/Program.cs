@@ -20,11 +20,8 @@ namespace Host
             foreach (string name in args.Skip(1))
             {
                 MethodInfo command = plugin.GetTypes().SelectMany(t => t.GetMethods())
-                    .FirstOrDefault(m => m.GetCustomAttributes<CommandMethodAttribute>().Any(a => string.Equals(a.GlobalName, name, StringComparison.OrdinalIgnoreCase)));
-                if (command == null)
-                    Console.WriteLine("Unknown command \"" + name + "\".");
-                else
-                    command.Invoke(null, null);
+                    .First(m => m.GetCustomAttributes<CommandMethodAttribute>().Any(a => string.Equals(a.GlobalName, name, StringComparison.OrdinalIgnoreCase)));
+                command.Invoke(null, null);
             }
             foreach (IExtensionApplication app in apps)
                 app.Terminate();
