@@ -287,11 +287,11 @@ namespace MSCUI_13
             string MacroEscape = "^C^C";
             string strIme = strNaziv + "\t\t(" + strCmd + ")";
             MenuMacro mnMacro = new MenuMacro(mg, strNaziv, MacroEscape + strCmndDugackiNaziv, strTag);
-            PopMenuItem pmecija = new PopMenuItem(mnMacro, strIme, pm, -1);
+            PopMenuItem pmItem = new PopMenuItem(mnMacro, strIme, pm, -1);
             if (strImg.Length > 0)
             {
-                pmecija.MenuMacroReference.macro.SmallImage = myCuiDir + "\\images\\" + strImg + ".png";
-                pmecija.MenuMacroReference.macro.LargeImage = myCuiDir + "\\images\\" + strImg + ".png";
+                pmItem.MenuMacroReference.macro.SmallImage = myCuiDir + "\\images\\" + strImg + ".png";
+                pmItem.MenuMacroReference.macro.LargeImage = myCuiDir + "\\images\\" + strImg + ".png";
             }
         }
 
@@ -300,11 +300,11 @@ namespace MSCUI_13
             string MacroEscape = "^C^C";
             string strIme = strNaziv + "\t\t(" + strCmd + ")";
             MenuMacro mnMacro = new MenuMacro(mg, strNaziv, MacroEscape + strCmndDugackiNaziv, strTag);
-            PopMenuItem pmecija = new PopMenuItem(mnMacro, strIme, pm, -1);
+            PopMenuItem pmItem = new PopMenuItem(mnMacro, strIme, pm, -1);
             if (strImgSmall.Length > 0)
             {
-                pmecija.MenuMacroReference.macro.SmallImage = myCuiDir + "\\images\\" + strImgSmall + ".png";
-                pmecija.MenuMacroReference.macro.LargeImage = myCuiDir + "\\images\\" + strImgLarge + ".png";
+                pmItem.MenuMacroReference.macro.SmallImage = myCuiDir + "\\images\\" + strImgSmall + ".png";
+                pmItem.MenuMacroReference.macro.LargeImage = myCuiDir + "\\images\\" + strImgLarge + ".png";
             }
         }
 
