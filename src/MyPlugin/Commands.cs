@@ -130,8 +130,7 @@ namespace MSCUI_13
             // Postavke za ribbon
             RibbonRoot rR = maCuiSection.MenuGroup.RibbonRoot;
             RibbonPanelSourceCollection rpsc = rR.RibbonPanelSources;
-            RibbonTabSource rts = null;
-            rts = new RibbonTabSource(rR);
+            RibbonTabSource rts = new RibbonTabSource(rR);
             rts.Name = "ArmCAD";
             rts.Text = "ArmCAD";
             if (bDemo)
@@ -167,10 +166,7 @@ namespace MSCUI_13
                         if (strLocPopMenuName != strMenuName || strLocPopMenuName == "")
                         {
                             if (pm != null)
-                            {
-                                int iReg = curCuiSection.MenuGroup.PopMenus.IndexOf(pmArmCAD);
-                                PopMenuRef newRef = new PopMenuRef(pm, pmArmCAD, iReg);
-                            }
+                                new PopMenuRef(pm, pmArmCAD, curCuiSection.MenuGroup.PopMenus.IndexOf(pmArmCAD));
                             if (strMenuName != "")
                             {
                                 pm = new PopMenu(strMenuName, null, null, maCuiSection.MenuGroup);
@@ -224,8 +220,7 @@ namespace MSCUI_13
                                 }
                                 rpsc.Add(ribPanelSource);
 
-                                RibbonPanelSourceReference rpsr = null;
-                                rpsr = new RibbonPanelSourceReference(rts);
+                                RibbonPanelSourceReference rpsr = new RibbonPanelSourceReference(rts);
                                 rpsr.PanelId = ribPanelSource.ElementID;
                                 rpsr.ElementID = "ID_Panel_" + strLocToolbarName;
                                 rts.Items.Add(rpsr);
@@ -272,8 +267,7 @@ namespace MSCUI_13
                 ribRow.Items.Add(ribRowPanel);
             rpsc.Add(ribPanelSource);
 
-            RibbonPanelSourceReference rpsr1 = null;
-            rpsr1 = new RibbonPanelSourceReference(rts);
+            RibbonPanelSourceReference rpsr1 = new RibbonPanelSourceReference(rts);
             rpsr1.PanelId = ribPanelSource.ElementID;
             rpsr1.ElementID = "ID_Panel_" + strLocToolbarName;
             rts.Items.Add(rpsr1);
