@@ -354,7 +354,6 @@ namespace MSCUI_13
         static void ReloadPartialCUIFile()
         {
             // Resbuf je potreban za LISP pozive
-            ResultBuffer resBuffer = new ResultBuffer();
 
             // Unload existing CUI file first
 
@@ -366,30 +365,30 @@ namespace MSCUI_13
             rbFile0.Add(new TypedValue(5005, "0"));
             acedCmd(rbFile0.UnmanagedObject);
 
-            ResultBuffer rb1 = new ResultBuffer();
-            rb1.Add(new TypedValue(5005, "_.CUIUNLOAD"));
-            rb1.Add(new TypedValue(5005, "ArmCAD6"));
-            acedCmd(rb1.UnmanagedObject);
-            ResultBuffer rb3 = new ResultBuffer();
-            rb3.Add(new TypedValue(5005, "_.CUIUNLOAD"));
-            rb3.Add(new TypedValue(5005, "ArmCAD6Demo"));
-            acedCmd(rb3.UnmanagedObject);
+            ResultBuffer rbUnload6 = new ResultBuffer();
+            rbUnload6.Add(new TypedValue(5005, "_.CUIUNLOAD"));
+            rbUnload6.Add(new TypedValue(5005, "ArmCAD6"));
+            acedCmd(rbUnload6.UnmanagedObject);
+            ResultBuffer rbUnload6Demo = new ResultBuffer();
+            rbUnload6Demo.Add(new TypedValue(5005, "_.CUIUNLOAD"));
+            rbUnload6Demo.Add(new TypedValue(5005, "ArmCAD6Demo"));
+            acedCmd(rbUnload6Demo.UnmanagedObject);
            
 
-            ResultBuffer rb1n = new ResultBuffer();
-            rb1n.Add(new TypedValue(5005, "_.CUIUNLOAD"));
-            rb1n.Add(new TypedValue(5005, "ArmCAD7"));
-            acedCmd(rb1n.UnmanagedObject);
-            ResultBuffer rb3n = new ResultBuffer();
-            rb3n.Add(new TypedValue(5005, "_.CUIUNLOAD"));
-            rb3n.Add(new TypedValue(5005, "ArmCAD7Demo"));
-            acedCmd(rb3n.UnmanagedObject);
+            ResultBuffer rbUnload7 = new ResultBuffer();
+            rbUnload7.Add(new TypedValue(5005, "_.CUIUNLOAD"));
+            rbUnload7.Add(new TypedValue(5005, "ArmCAD7"));
+            acedCmd(rbUnload7.UnmanagedObject);
+            ResultBuffer rbUnload7Demo = new ResultBuffer();
+            rbUnload7Demo.Add(new TypedValue(5005, "_.CUIUNLOAD"));
+            rbUnload7Demo.Add(new TypedValue(5005, "ArmCAD7Demo"));
+            acedCmd(rbUnload7Demo.UnmanagedObject);
            
            
-            ResultBuffer resBuffer2 = new ResultBuffer();
-            resBuffer2.Add(new TypedValue(5005, "_.CUILOAD"));
-            resBuffer2.Add(new TypedValue(5005, myCuiFile));
-            acedCmd(resBuffer2.UnmanagedObject);
+            ResultBuffer rbLoad = new ResultBuffer();
+            rbLoad.Add(new TypedValue(5005, "_.CUILOAD"));
+            rbLoad.Add(new TypedValue(5005, myCuiFile));
+            acedCmd(rbLoad.UnmanagedObject);
             ResultBuffer resBufferF1 = new ResultBuffer();
             resBufferF1.Add(new TypedValue(5005, "FILEDIA"));
             resBufferF1.Add(new TypedValue(5005, "1"));
