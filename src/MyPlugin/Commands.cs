@@ -233,7 +233,7 @@ namespace MSCUI_13
                         strLocToolbarName = strToolbarName;
                         if (strTitle.Length < 2)
                         {
-                            ToolbarButton tbSep = new ToolbarButton(tb, -1);
+                            new ToolbarButton(tb, -1);
                             bNeedSeparator = true;
                         }
                         else
@@ -251,8 +251,7 @@ namespace MSCUI_13
                                 }
                                 ribRowPanel = new RibbonRowPanel(ribRow);
                             }
-                            RibbonButtonStyle style = RibbonButtonStyle.TextOnly;
-                            AddRibbonButtonToPanel(ribRowPanel, style, strRibbonText, strMacroID);
+                            AddRibbonButtonToPanel(ribRowPanel, RibbonButtonStyle.TextOnly, strRibbonText, strMacroID);
                             if ((++num) == 3)
                                 num = 0;
                         }
